@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace MiniaturaMasterDeluxePlus.WPF
+{
+    /// <summary>
+    /// Aplicativo
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}
