@@ -255,7 +255,7 @@ private Point ThumbnailToScreen(Point thumbnailPoint)
             {
                 // Em vez de criar uma nova caixa, chama o método na janela principal
                 // para selecionar o texto na barra de ferramentas.
-                var mainWindow = this.Parent as MainWindow;
+                var mainWindow = Window.GetWindow(this) as MainWindow;
                 mainWindow?.SelectAllText();
             }
         }

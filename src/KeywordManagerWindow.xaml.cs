@@ -17,7 +17,7 @@ namespace MiniaturaMasterDeluxePlus.WPF
         /// Relative path, so the file is read and written in the process's current working
         /// directory.
         /// </summary>
-        private const string KeywordsFile = "keywords.json";
+        internal const string KeywordsFile = "keywords.json";
 
         public KeywordManagerWindow()
         {
@@ -31,7 +31,7 @@ namespace MiniaturaMasterDeluxePlus.WPF
         }
 
         // Load keywords from disk
-        private Dictionary<string, int> LoadKeywords()
+        internal static Dictionary<string, int> LoadKeywords()
         {
             // A missing file yields an empty list; malformed JSON throws from Deserialize.
             if (File.Exists(KeywordsFile))
@@ -46,9 +46,9 @@ namespace MiniaturaMasterDeluxePlus.WPF
         private void BtnSaveKeywords_Click(object sender, RoutedEventArgs e)
         {
             var updated = dgKeywords.Items.OfType<KeywordItem>().ToList();
-            // ToDictionary throws on duplicate words after upper-casing, e.g. "cat" and "Cat", and
-            // nothing is written then.
-            _keywords = updated.ToDictionary(i => i.Word.ToUpper(), i => i.Level);
+            // Words that differ only by case, e.g. "cat" and "Cat", collapse into one entry, and the
+            // last such row wins.
+            _keywords = updated.GroupBy(i => i.Word.ToUpper()).ToDictionary(g => g.Key, g => g.Last().Level);
             string json = JsonSerializer.Serialize(_keywords);
             File.WriteAllText(KeywordsFile, json);
             // Setting DialogResult only takes effect when the window was opened with ShowDialog.

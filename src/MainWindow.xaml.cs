@@ -1,13 +1,182 @@
 using Microsoft.Win32;
+using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Web;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Media;
 
 namespace MiniaturaMasterDeluxePlus.WPF
 {
+    public partial class MainWindow : Window
+    {
+        // Relative paths: like keywords.json, the files live in the working folder.
+        private const string SettingsFile = "settings.json";
+        private const string ThemesFile = "themes.json";
+        private static readonly JsonSerializerOptions Indented = new() { WriteIndented = true };
+        /// <summary>
+        /// Font sizes of the built-in themes, and of any theme that lacks a level.
+        /// </summary>
+        private static readonly Dictionary<int, int> BuiltInFontSizes = new() { [1] = 60, [2] = 80, [3] = 110 };
+
+        private readonly AppSettings _settings;
+        private Dictionary<string, Theme> _themes;
+
+        public MainWindow()
+        {
+            InitializeComponent();
+            cmbFont.ItemsSource = Fonts.SystemFontFamilies.Select(f => f.Source).OrderBy(n => n).ToList();
+            _themes = LoadThemes();
+            _settings = File.Exists(SettingsFile)
+                ? JsonSerializer.Deserialize<AppSettings>(File.ReadAllText(SettingsFile)) ?? new AppSettings()
+                : new AppSettings();
+
+            txtInput.Text = _settings.LastInputText;
+            ShowThemes(_settings.LastTheme);
+            cmbLayout.SelectedIndex = _settings.LastLayoutIndex;
+            cmbAlign.SelectedIndex = _settings.LastAlignIndex;
+            sldLineSpacing.Value = _settings.LastLineSpacing;
+            sldWordSpacing.Value = _settings.LastWordSpacing ?? 16;
+            sldTextWidth.Value = _settings.LastTextWidth;
+            cmbFont.Text = _settings.LastFontName;
+            chkOffline.IsChecked = _settings.IsOfflineMode;
+            txtKeywordPrompt.Text = _settings.LastKeywordPrompt;
+            txtAngelPrompt.Text = _settings.LastAngelPrompt;
+        }
+
+        private void Window_Closing(object? sender, CancelEventArgs e)
+        {
+            _settings.LastInputText = txtInput.Text;
+            _settings.LastTheme = cmbTheme.SelectedValue as string ?? "";
+            _settings.LastLayoutIndex = cmbLayout.SelectedIndex;
+            _settings.LastAlignIndex = cmbAlign.SelectedIndex;
+            _settings.LastLineSpacing = (int)sldLineSpacing.Value;
+            _settings.LastWordSpacing = (int)sldWordSpacing.Value;
+            _settings.LastTextWidth = (int)sldTextWidth.Value;
+            _settings.LastFontName = cmbFont.Text;
+            _settings.IsOfflineMode = chkOffline.IsChecked == true;
+            _settings.LastKeywordPrompt = txtKeywordPrompt.Text;
+            _settings.LastAngelPrompt = txtAngelPrompt.Text;
+            File.WriteAllText(SettingsFile, JsonSerializer.Serialize(_settings, Indented));
+        }
+
+        private static Dictionary<string, Theme> LoadThemes()
+        {
+            if (!File.Exists(ThemesFile))
+            {
+                return new Dictionary<string, Theme>
+                {
+                    ["Oracao Urgente"] = new Theme
+                    {
+                        Name = "Oracao Urgente",
+                        Colors = new() { [1] = "#FFFFFFFF", [2] = "#FFFFFF00", [3] = "#FFFF0000" },
+                        FontSizes = new(BuiltInFontSizes),
+                        PromptLeft = "a person praying with closed eyes, dramatic light, dark background",
+                        PromptRight = "heavenly light breaking through storm clouds",
+                        DefaultGradientColor = Colors.Black
+                    },
+                    ["Bencao Financeira"] = new Theme
+                    {
+                        Name = "Bencao Financeira",
+                        Colors = new() { [1] = "#FFFFFFFF", [2] = "#FFFFD700", [3] = "#FF32CD32" },
+                        FontSizes = new(BuiltInFontSizes),
+                        PromptLeft = "golden coins falling from the sky, bright warm light",
+                        PromptRight = "an open bible glowing with golden light",
+                        DefaultGradientColor = Color.FromRgb(0, 51, 0)
+                    }
+                };
+            }
+
+            var data = JsonSerializer.Deserialize<List<ThemeData>>(File.ReadAllText(ThemesFile)) ?? new();
+            return data.ToDictionary(d => d.Name, d => new Theme
+            {
+                Name = d.Name,
+                Colors = d.Colors,
+                FontSizes = d.FontSizes,
+                PromptLeft = d.PromptLeft,
+                PromptRight = d.PromptRight,
+                DefaultGradientColor = (Color)ColorConverter.ConvertFromString(d.DefaultGradientColorArgb)
+            });
+        }
+
+        private void SaveThemes()
+        {
+            var data = _themes.Values.Select(t => new ThemeData
+            {
+                Name = t.Name,
+                Colors = t.Colors,
+                FontSizes = t.FontSizes,
+                PromptLeft = t.PromptLeft,
+                PromptRight = t.PromptRight,
+                DefaultGradientColorArgb = t.DefaultGradientColor.ToString(CultureInfo.InvariantCulture)
+            });
+            File.WriteAllText(ThemesFile, JsonSerializer.Serialize(data, Indented));
+        }
+
+        /// <summary>
+        /// Fills the theme combo and selects the named theme, or the first when it does not exist.
+        /// </summary>
+        private void ShowThemes(string? name)
+        {
+            cmbTheme.ItemsSource = _themes.Values.OrderBy(t => t.Name).ToList();
+            if (name != null && _themes.ContainsKey(name))
+                cmbTheme.SelectedValue = name;
+            else
+                cmbTheme.SelectedIndex = 0;
+        }
+
+        private void BtnThemes_Click(object sender, RoutedEventArgs e)
+        {
+            var current = cmbTheme.SelectedValue as string;
+            var manager = new ThemeManagerWindow(_themes) { Owner = this };
+            if (manager.ShowDialog() != true) return;
+
+            _themes = manager.Themes;
+            SaveThemes();
+            ShowThemes(manager.SelectedThemeName ?? current);
+            AddLog("Temas guardados.", Colors.LightGreen);
+        }
+
+        private void BtnKeywords_Click(object sender, RoutedEventArgs e)
+        {
+            if (new KeywordManagerWindow { Owner = this }.ShowDialog() == true)
+                AddLog("Palavras-chave guardadas.", Colors.LightGreen);
+        }
+
+        public void AddLog(string message, Color color)
+        {
+            lstLog.Items.Add(new TextBlock { Text = $"{DateTime.Now:HH:mm:ss} {message}", Foreground = new SolidColorBrush(color) });
+            lstLog.ScrollIntoView(lstLog.Items[^1]);
+        }
+
+        public void SelectAllText()
+        {
+            txtInput.Focus();
+            txtInput.SelectAll();
+        }
+
+        public void AddKeywordToDb(string word, int level)
+        {
+            var keywords = KeywordManagerWindow.LoadKeywords();
+            var key = KeywordKey(word);
+            keywords[key] = level;
+            File.WriteAllText(KeywordManagerWindow.KeywordsFile, JsonSerializer.Serialize(keywords));
+            AddLog($"'{key}' adicionada ao nível {level}.", Colors.LightGreen);
+        }
+
+        /// <summary>
+        /// A word as keywords.json holds it: upper-cased, with the punctuation at its ends trimmed.
+        /// </summary>
+        private static string KeywordKey(string word) =>
+            string.Concat(word.SkipWhile(char.IsPunctuation).Reverse().SkipWhile(char.IsPunctuation).Reverse()).ToUpper();
+    }
+
     #region Supporting Classes
 
     public class Theme

@@ -75,8 +75,8 @@ namespace MiniaturaMasterDeluxePlus.WPF
             
             // Built-in themes are shown but stay read-only, and the same check disables Delete.
             SetEditEnabled(!isDefault);
-            // Save stays off until something changes, but only colour picks turn it back on. Typed
-            // edits to the name or prompts do not re-enable Save.
+            // Save stays off until something changes: a colour pick or a typed edit to the name or
+            // a prompt turns it back on.
             btnSave.IsEnabled = false;
         }
 
@@ -172,6 +172,8 @@ namespace MiniaturaMasterDeluxePlus.WPF
                 btnSave.IsEnabled = true;
             }
         }
+
+        private void TxtField_TextChanged(object sender, TextChangedEventArgs e) => btnSave.IsEnabled = true;
 
         private void BtnSave_Click(object sender, RoutedEventArgs e)
         {
