@@ -625,6 +625,7 @@ private Point ThumbnailToScreen(Point thumbnailPoint)
             foreach (var textLayer in textLayers)
             {
                 textLayer.FontFamily = newFontFamily;
+                textLayer.UpdateFormattedText();
             }
             InvalidateVisual();
         }

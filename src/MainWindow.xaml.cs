@@ -5,8 +5,12 @@ using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Web;
 using System.Windows;
 using System.Windows.Controls;
@@ -25,8 +29,19 @@ namespace MiniaturaMasterDeluxePlus.WPF
         /// </summary>
         private static readonly Dictionary<int, int> BuiltInFontSizes = new() { [1] = 60, [2] = 80, [3] = 110 };
 
+        private const string DefaultKeywordPrompt =
+            "Classifique a importância de cada palavra do texto de 1 (comum) a 3 (a mais forte). " +
+            "Responda só com este JSON, sem mais nada: " +
+            "{\"keywords\":[{\"word\":\"palavra\",\"importance\":1}]}";
+        private static readonly HttpClient Http = new();
+
         private readonly AppSettings _settings;
         private Dictionary<string, Theme> _themes;
+        /// <summary>
+        /// Set while the font controls show the selected word, so that they do not apply it to the
+        /// rest of the selection.
+        /// </summary>
+        private bool _showingSelection;
 
         public MainWindow()
         {
@@ -149,6 +164,136 @@ namespace MiniaturaMasterDeluxePlus.WPF
                 AddLog("Palavras-chave guardadas.", Colors.LightGreen);
         }
 
+        private async void BtnGenerateText_Click(object sender, RoutedEventArgs e) => await GenerateTextAsync();
+
+        /// <summary>
+        /// One TextLayer per word of the input, coloured and sized by its importance, replacing the
+        /// earlier words.
+        /// </summary>
+        internal async Task GenerateTextAsync()
+        {
+            var words = txtInput.Text.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+            {
+                AddLog("O texto está vazio.", Colors.Orange);
+                return;
+            }
+
+            var theme = cmbTheme.SelectedItem as Theme ?? new Theme();
+            var importance = (chkOffline.IsChecked == true ? null : await FetchImportanceAsync(txtInput.Text))
+                ?? KeywordManagerWindow.LoadKeywords();
+            var font = new FontFamily(cmbFont.Text);
+            var layers = words.Select((word, i) =>
+            {
+                int level = importance.GetValueOrDefault(KeywordKey(word), 1);
+                int size = theme.FontSizes.TryGetValue(level, out var themeSize)
+                    ? themeSize
+                    : BuiltInFontSizes.GetValueOrDefault(level, BuiltInFontSizes[1]);
+                return new TextLayer(word, font, size, theme.GetColor(level), $"word{i}");
+            }).ToList();
+
+            LayoutWords(layers);
+            canvas.ClearSelection();
+            canvas.Layers.RemoveAll(l => l is TextLayer);
+            canvas.Layers.AddRange(layers);
+            canvas.InvalidateVisual();
+            AddLog($"{layers.Count} palavras geradas.", Colors.LightGreen);
+        }
+
+        /// <summary>
+        /// Asks the AI text service for each word's importance, keyed like keywords.json; null,
+        /// logged, when the request or its answer fails.
+        /// </summary>
+        private async Task<Dictionary<string, int>?> FetchImportanceAsync(string text)
+        {
+            try
+            {
+                var prompt = string.IsNullOrWhiteSpace(txtKeywordPrompt.Text) ? DefaultKeywordPrompt : txtKeywordPrompt.Text;
+                var body = new
+                {
+                    model = "openai",
+                    messages = new[] { new { role = "system", content = prompt }, new { role = "user", content = text } }
+                };
+                using var response = await Http.PostAsJsonAsync(_settings.TextApiUrl, body);
+                response.EnsureSuccessStatusCode();
+                var chat = await response.Content.ReadFromJsonAsync<PollinationsTextResponse>();
+                // The model may wrap its JSON in a Markdown code fence.
+                var content = Regex.Replace(chat!.Choices[0].Message.Content.Trim(), @"^```\w*\s*|\s*```$", "");
+                var keywords = JsonSerializer.Deserialize<KeywordResponse>(content)!.Keywords
+                    ?? throw new JsonException("A resposta não tem \"keywords\".");
+                var importance = new Dictionary<string, int>();
+                foreach (var keyword in keywords)
+                    importance[KeywordKey(keyword.Word)] = keyword.Importance;
+                return importance;
+            }
+            catch (Exception ex)
+            {
+                AddLog($"Falha na IA ({ex.Message}); a usar keywords.json.", Colors.Red);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Wraps the words into lines no wider than the text width, aligns each line in the block,
+        /// and stands the block 40 px from the layout's side, centred vertically.
+        /// </summary>
+        private void LayoutWords(List<TextLayer> words)
+        {
+            double width = sldTextWidth.Value, wordSpacing = sldWordSpacing.Value, lineSpacing = sldLineSpacing.Value;
+            var lines = new List<List<TextLayer>> { new() };
+            double lineWidth = 0;
+            foreach (var word in words)
+            {
+                if (lines[^1].Count > 0 && lineWidth + wordSpacing + word.Size.Width > width)
+                {
+                    lines.Add(new());
+                    lineWidth = 0;
+                }
+                lineWidth += (lines[^1].Count > 0 ? wordSpacing : 0) + word.Size.Width;
+                lines[^1].Add(word);
+            }
+
+            double left = TextOnRight ? 1280 - 40 - width : 40;
+            double y = (720 - lines.Sum(l => l.Max(w => w.Size.Height)) - lineSpacing * (lines.Count - 1)) / 2;
+            foreach (var line in lines)
+            {
+                double used = line.Sum(w => w.Size.Width) + wordSpacing * (line.Count - 1);
+                double x = left + cmbAlign.SelectedIndex switch { 1 => (width - used) / 2, 2 => width - used, _ => 0 };
+                double height = line.Max(w => w.Size.Height);
+                foreach (var word in line)
+                {
+                    // Words of different sizes share the line's bottom.
+                    word.Position = new Point(x, y + height - word.Size.Height);
+                    x += word.Size.Width + wordSpacing;
+                }
+                y += height + lineSpacing;
+            }
+        }
+
+        private bool TextOnRight => cmbLayout.SelectedIndex == 1;
+
+        private void CmbFont_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (!_showingSelection && cmbFont.SelectedItem is string name)
+                canvas.UpdateSelectedLayersFont(new FontFamily(name));
+        }
+
+        private void SldFontSize_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            // The slider's first value comes while the window is built, before the canvas exists.
+            if (!_showingSelection)
+                canvas?.UpdateSelectedLayersFontSize(e.NewValue);
+        }
+
+        private void Canvas_LayerSelectionChanged(object? sender, EventArgs e)
+        {
+            if (canvas.SelectedLayers.OfType<TextLayer>().FirstOrDefault() is not TextLayer first) return;
+            _showingSelection = true;
+            cmbFont.Text = first.FontFamily.Source;
+            sldFontSize.Value = first.FontSize;
+            _showingSelection = false;
+        }
+
         public void AddLog(string message, Color color)
         {
             lstLog.Items.Add(new TextBlock { Text = $"{DateTime.Now:HH:mm:ss} {message}", Foreground = new SolidColorBrush(color) });
@@ -230,6 +375,11 @@ namespace MiniaturaMasterDeluxePlus.WPF
         public string LastKeywordPrompt { get; set; } = "";
         public int LastTextWidth { get; set; } = 800;
         public string LastFontName { get; set; } = "Impact";
+        /// <summary>
+        /// Where the AI text and image requests go, so that they can be pointed at a stand-in.
+        /// </summary>
+        public string TextApiUrl { get; set; } = "https://text.pollinations.ai/openai";
+        public string ImageApiUrl { get; set; } = "https://image.pollinations.ai/prompt/";
     }
 
     /// <summary>

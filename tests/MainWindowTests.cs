@@ -1,11 +1,14 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Media;
 using System.Windows.Threading;
 using MiniaturaMasterDeluxePlus.WPF;
 using Xunit;
@@ -96,12 +99,83 @@ namespace MiniaturaMasterDeluxePlus.Tests
         });
 
         [Fact]
-        public void J7_WordAddedToALevelIsStoredUpperCasedWithoutEndPunctuation() => Sta.Run(() =>
+        public void J3_J7_OfflineWordsTakeTheirLevelFromTheKeywordFileAndWrapInTheTextWidth() => Sta.Run(async () =>
+        {
+            File.WriteAllText("keywords.json", """{"FÉ":3}""");
+            var window = new MainWindow();
+            window.AddKeywordToDb("«milagre!»", 2);
+            Assert.Equal(2, KeywordManagerWindow.LoadKeywords()["MILAGRE"]);
+
+            window.chkOffline.IsChecked = true;
+            window.txtInput.Text = "Fé no milagre, hoje e sempre";
+            window.sldTextWidth.Value = 400;
+            await window.GenerateTextAsync();
+
+            // The first theme, "Bencao Financeira": level 1 white 60, 2 gold 80, 3 green 110.
+            var words = window.canvas.Layers.OfType<TextLayer>().ToList();
+            Assert.Equal(new[] { "Fé", "no", "milagre,", "hoje", "e", "sempre" }, words.Select(w => w.Text));
+            Assert.Equal((Color)ColorConverter.ConvertFromString("#FF32CD32"), words[0].Color);
+            Assert.Equal(110, words[0].FontSize);
+            Assert.Equal((Color)ColorConverter.ConvertFromString("#FFFFD700"), words[2].Color);
+            Assert.Equal(80, words[2].FontSize);
+            Assert.Equal(Colors.White, words[1].Color);
+            Assert.Equal(60, words[1].FontSize);
+            Assert.All(words, w => Assert.True(w.Bounds.Left >= 40 && w.Bounds.Right <= 440));
+            Assert.True(words.Select(w => w.Bounds.Bottom).Distinct().Count() > 1);
+        });
+
+        [Fact]
+        public void J2_OnlineImportanceComesFromTheTextService() => Sta.Run(async () =>
+        {
+            int port = FreePort();
+            using var server = PollinationsStub.Start(port);
+            File.WriteAllText("settings.json", $$"""{"TextApiUrl":"http://localhost:{{port}}/openai"}""");
+            var window = new MainWindow();
+            window.txtInput.Text = "Fé abençoada";
+            await window.GenerateTextAsync();
+
+            // The stand-in rates a word of 7 letters or more 3, and a short one 1.
+            var words = window.canvas.Layers.OfType<TextLayer>().ToList();
+            Assert.Equal(new double[] { 60, 110 }, words.Select(w => w.FontSize));
+        });
+
+        [Fact]
+        public void J2_AFailedTextServiceFallsBackToTheKeywordFile() => Sta.Run(async () =>
+        {
+            File.WriteAllText("keywords.json", """{"FÉ":3}""");
+            File.WriteAllText("settings.json", $$"""{"TextApiUrl":"http://localhost:{{FreePort()}}/openai"}""");
+            var window = new MainWindow();
+            window.txtInput.Text = "Fé";
+            await window.GenerateTextAsync();
+
+            Assert.Equal(110, window.canvas.Layers.OfType<TextLayer>().Single().FontSize);
+            Assert.Equal(Colors.Red, ((SolidColorBrush)((TextBlock)window.lstLog.Items[0]).Foreground).Color);
+        });
+
+        [Fact]
+        public void J6_FontSizeAppliesToTheSelectedWordOnly() => Sta.Run(async () =>
         {
             var window = new MainWindow();
-            window.AddKeywordToDb("«milagre!»", 3);
-            Assert.Equal(3, KeywordManagerWindow.LoadKeywords()["MILAGRE"]);
-            return Task.CompletedTask;
+            window.chkOffline.IsChecked = true;
+            window.txtInput.Text = "paz amor";
+            await window.GenerateTextAsync();
+            var words = window.canvas.Layers.OfType<TextLayer>().ToList();
+
+            window.canvas.SelectedLayers = new List<Layer> { words[0] };
+            Assert.Equal(60, window.sldFontSize.Value);
+            window.sldFontSize.Value = 150;
+
+            Assert.Equal(150, words[0].FontSize);
+            Assert.Equal(60, words[1].FontSize);
         });
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
     }
 }
