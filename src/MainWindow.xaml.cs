@@ -15,6 +15,7 @@ using System.Web;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 
 namespace MiniaturaMasterDeluxePlus.WPF
 {
@@ -271,6 +272,122 @@ namespace MiniaturaMasterDeluxePlus.WPF
         }
 
         private bool TextOnRight => cmbLayout.SelectedIndex == 1;
+
+        private async void BtnGenerateBackground_Click(object sender, RoutedEventArgs e) => await GenerateBackgroundAsync();
+
+        /// <summary>
+        /// The theme's left and right images and a gradient from its colour on the text's side to
+        /// transparent, replacing the earlier background, first in Layers.
+        /// </summary>
+        internal async Task GenerateBackgroundAsync()
+        {
+            var theme = cmbTheme.SelectedItem as Theme ?? new Theme();
+            var layers = new List<Layer>();
+            if (chkOffline.IsChecked == true)
+            {
+                AddLog("Modo offline: as imagens de fundo não são pedidas.", Colors.Orange);
+            }
+            else
+            {
+                if (await FetchImageAsync(theme.PromptLeft, 640, 720) is BitmapImage left)
+                    layers.Add(PlaceImage(left, "bgLeft", 0, 640));
+                if (await FetchImageAsync(theme.PromptRight, 640, 720) is BitmapImage right)
+                    layers.Add(PlaceImage(right, "bgRight", 640, 640));
+            }
+
+            var fade = new LinearGradientBrush(theme.DefaultGradientColor, Colors.Transparent,
+                new Point(TextOnRight ? 1 : 0, 0.5), new Point(TextOnRight ? 0 : 1, 0.5));
+            var visual = new DrawingVisual();
+            using (var dc = visual.RenderOpen())
+                dc.DrawRectangle(fade, null, new Rect(0, 0, 1280, 720));
+            var gradient = new RenderTargetBitmap(1280, 720, 96, 96, PixelFormats.Pbgra32);
+            gradient.Render(visual);
+            gradient.Freeze();
+            layers.Add(new ImageLayer(gradient, "bgGradient") { IsSelectable = false });
+
+            canvas.ClearSelection();
+            canvas.Layers.RemoveAll(l => l.Id.StartsWith("bg"));
+            canvas.Layers.InsertRange(0, layers);
+            canvas.InvalidateVisual();
+            AddLog("Fundo gerado.", Colors.LightGreen);
+        }
+
+        private async void BtnGenerateAngel_Click(object sender, RoutedEventArgs e) => await GenerateAngelAsync();
+
+        /// <summary>
+        /// The angel image on the side opposite the text, replacing the earlier one.
+        /// </summary>
+        internal async Task GenerateAngelAsync()
+        {
+            if (chkOffline.IsChecked == true)
+            {
+                AddLog("Modo offline: o anjo não é pedido.", Colors.Orange);
+                return;
+            }
+            if (await FetchImageAsync(txtAngelPrompt.Text, 480, 720) is not BitmapImage image) return;
+
+            canvas.ClearSelection();
+            canvas.Layers.RemoveAll(l => l.Id == "angel");
+            canvas.Layers.Add(PlaceImage(image, "angel", TextOnRight ? 0 : 1280 - 480, 480));
+            canvas.InvalidateVisual();
+            AddLog("Anjo gerado.", Colors.LightGreen);
+        }
+
+        private static ImageLayer PlaceImage(BitmapSource image, string id, double x, double width)
+        {
+            var layer = new ImageLayer(image, id);
+            layer.Resize(new Rect(x, 0, width, 720));
+            return layer;
+        }
+
+        /// <summary>
+        /// An image of the given size from the AI image service; null, logged, for an empty prompt
+        /// or a failed request.
+        /// </summary>
+        private async Task<BitmapImage?> FetchImageAsync(string prompt, int width, int height)
+        {
+            if (string.IsNullOrWhiteSpace(prompt))
+            {
+                AddLog("Prompt vazio: a imagem não é pedida.", Colors.Orange);
+                return null;
+            }
+            try
+            {
+                var bytes = await Http.GetByteArrayAsync(
+                    $"{_settings.ImageApiUrl}{HttpUtility.UrlEncode(prompt)}?width={width}&height={height}&nologo=true");
+                var image = new BitmapImage();
+                image.BeginInit();
+                image.CacheOption = BitmapCacheOption.OnLoad;
+                image.StreamSource = new MemoryStream(bytes);
+                image.EndInit();
+                image.Freeze();
+                return image;
+            }
+            catch (Exception ex)
+            {
+                AddLog($"Falha ao gerar a imagem ({ex.Message}).", Colors.Red);
+                return null;
+            }
+        }
+
+        private void BtnExport_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new SaveFileDialog { Filter = "Imagem PNG (*.png)|*.png", DefaultExt = ".png", FileName = "miniatura.png" };
+            if (dialog.ShowDialog(this) == true)
+                ExportPng(dialog.FileName);
+        }
+
+        /// <summary>
+        /// Saves the canvas as a 1280x720 PNG.
+        /// </summary>
+        internal void ExportPng(string path)
+        {
+            var encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(canvas.RenderLayersToBitmap()));
+            using (var file = File.Create(path))
+                encoder.Save(file);
+            AddLog($"Exportado: {path}", Colors.LightGreen);
+        }
 
         private void CmbFont_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {

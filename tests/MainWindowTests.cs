@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -9,6 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using MiniaturaMasterDeluxePlus.WPF;
 using Xunit;
@@ -22,7 +24,7 @@ namespace MiniaturaMasterDeluxePlus.Tests
         /// <summary>
         /// Queues an action on the dialog that the next click opens with ShowDialog.
         /// </summary>
-        private static void OnDialog<T>(Window owner, System.Action<T> action) where T : Window =>
+        private static void OnDialog<T>(Window owner, Action<T> action) where T : Window =>
             owner.Dispatcher.InvokeAsync(() => action((T)owner.OwnedWindows[0]), DispatcherPriority.ApplicationIdle);
 
         [Fact]
@@ -127,9 +129,7 @@ namespace MiniaturaMasterDeluxePlus.Tests
         [Fact]
         public void J2_OnlineImportanceComesFromTheTextService() => Sta.Run(async () =>
         {
-            int port = FreePort();
-            using var server = PollinationsStub.Start(port);
-            File.WriteAllText("settings.json", $$"""{"TextApiUrl":"http://localhost:{{port}}/openai"}""");
+            using var server = StartStandIn();
             var window = new MainWindow();
             window.txtInput.Text = "Fé abençoada";
             await window.GenerateTextAsync();
@@ -168,6 +168,76 @@ namespace MiniaturaMasterDeluxePlus.Tests
             Assert.Equal(150, words[0].FontSize);
             Assert.Equal(60, words[1].FontSize);
         });
+
+        [Fact]
+        public void J4_BackgroundImagesAndGradientReplaceTheEarlierOnesUnderTheWords() => Sta.Run(async () =>
+        {
+            using var server = StartStandIn();
+            var window = new MainWindow();
+            window.txtInput.Text = "paz";
+            await window.GenerateTextAsync();
+            await window.GenerateBackgroundAsync();
+            await window.GenerateBackgroundAsync();
+
+            var layers = window.canvas.Layers;
+            Assert.Equal(new[] { "bgLeft", "bgRight", "bgGradient", "word0" }, layers.Select(l => l.Id));
+            Assert.Equal(new Rect(0, 0, 640, 720), layers[0].Bounds);
+            Assert.Equal(new Rect(640, 0, 640, 720), layers[1].Bounds);
+            Assert.Equal(640, ((ImageLayer)layers[0]).ImageSource.PixelWidth);
+            Assert.Equal(720, ((ImageLayer)layers[1]).ImageSource.PixelHeight);
+            Assert.False(layers[2].IsSelectable);
+        });
+
+        [Fact]
+        public void J5_AngelStandsOnTheSideOppositeTheText() => Sta.Run(async () =>
+        {
+            using var server = StartStandIn();
+            var window = new MainWindow();
+            window.cmbLayout.SelectedIndex = 1;
+            window.txtAngelPrompt.Text = "anjo de luz";
+            await window.GenerateAngelAsync();
+
+            Assert.Equal(new Rect(0, 0, 480, 720), window.canvas.Layers.Single(l => l.Id == "angel").Bounds);
+        });
+
+        [Fact]
+        public void J8_ExportedPngIs1280x720AndShowsTheOfflineGradientAndTheWords() => Sta.Run(async () =>
+        {
+            var window = new MainWindow();
+            window.chkOffline.IsChecked = true;
+            window.txtInput.Text = "MMMM";
+            await window.GenerateTextAsync();
+            await window.GenerateBackgroundAsync();
+            window.ExportPng("miniatura.png");
+
+            var png = BitmapFrame.Create(new Uri(Path.GetFullPath("miniatura.png")), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+            Assert.Equal((1280, 720), (png.PixelWidth, png.PixelHeight));
+            var bgra = new FormatConvertedBitmap(png, PixelFormats.Bgra32, null, 0);
+            byte[] Pixels(Int32Rect area)
+            {
+                var pixels = new byte[area.Width * area.Height * 4];
+                bgra.CopyPixels(area, pixels, area.Width * 4, 0);
+                return pixels;
+            }
+            // Over the black background, the gradient starts with the theme's colour, #FF003300, on
+            // the text's side; it holds no blue, and the white word does.
+            var edge = Pixels(new Int32Rect(0, 360, 1, 1));
+            Assert.True(edge[0] < 5 && edge[1] > 40 && edge[2] < 5);
+            var word = window.canvas.Layers.OfType<TextLayer>().Single().Bounds;
+            var underWord = Pixels(new Int32Rect((int)word.X, (int)word.Y, (int)word.Width, (int)word.Height));
+            Assert.Contains(underWord.Where((_, i) => i % 4 == 0), blue => blue > 200);
+        });
+
+        /// <summary>
+        /// Starts the AI service's stand-in on a free loopback port and points the settings at it.
+        /// </summary>
+        private static HttpListener StartStandIn()
+        {
+            int port = FreePort();
+            File.WriteAllText("settings.json",
+                $$"""{"TextApiUrl":"http://localhost:{{port}}/openai","ImageApiUrl":"http://localhost:{{port}}/prompt/"}""");
+            return PollinationsStub.Start(port);
+        }
 
         private static int FreePort()
         {
