@@ -116,9 +116,9 @@ namespace MiniaturaMasterDeluxePlus.Tests
             // The first theme, "Bencao Financeira": level 1 white 60, 2 gold 80, 3 green 110.
             var words = window.canvas.Layers.OfType<TextLayer>().ToList();
             Assert.Equal(new[] { "Fé", "no", "milagre,", "hoje", "e", "sempre" }, words.Select(w => w.Text));
-            Assert.Equal((Color)ColorConverter.ConvertFromString("#FF32CD32"), words[0].Color);
+            Assert.Equal(Colors.LimeGreen, words[0].Color);
             Assert.Equal(110, words[0].FontSize);
-            Assert.Equal((Color)ColorConverter.ConvertFromString("#FFFFD700"), words[2].Color);
+            Assert.Equal(Colors.Gold, words[2].Color);
             Assert.Equal(80, words[2].FontSize);
             Assert.Equal(Colors.White, words[1].Color);
             Assert.Equal(60, words[1].FontSize);
