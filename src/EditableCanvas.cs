@@ -148,7 +148,7 @@ private void CalculateThumbnailFrame()
     // frame 360 high, 640 wide, centred at x 180, y 20.
     if (canvasWidth / canvasHeight > thumbnailAspectRatio)
     {
-        frameHeight = canvasHeight - (margin * 2);
+        frameHeight = Math.Max(0, canvasHeight - (margin * 2));
         frameWidth = frameHeight * thumbnailAspectRatio;
         frameX = (canvasWidth - frameWidth) / 2;
         frameY = margin;
@@ -157,7 +157,7 @@ private void CalculateThumbnailFrame()
     {
         // When the canvas is 16:9 or narrower, width limits instead: 800x800 gives 760 wide, 427.5
         // high, x 20 and y vertically centred.
-        frameWidth = canvasWidth - (margin * 2);
+        frameWidth = Math.Max(0, canvasWidth - (margin * 2));
         frameHeight = frameWidth / thumbnailAspectRatio;
         frameX = margin;
         frameY = (canvasHeight - frameHeight) / 2;

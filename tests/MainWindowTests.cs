@@ -167,6 +167,11 @@ namespace MiniaturaMasterDeluxePlus.Tests
 
             Assert.Equal(150, words[0].FontSize);
             Assert.Equal(60, words[1].FontSize);
+
+            // A window shrunk until the canvas is under its 40 px of margins still draws it.
+            window.Show();
+            window.Height = 160;
+            window.UpdateLayout();
         });
 
         [Fact]
