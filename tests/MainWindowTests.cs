@@ -28,7 +28,7 @@ namespace MiniaturaMasterDeluxePlus.Tests
             owner.Dispatcher.InvokeAsync(() => action((T)owner.OwnedWindows[0]), DispatcherPriority.ApplicationIdle);
 
         [Fact]
-        public void J1_J11_SettingsWrittenOnCloseAreRestoredAtTheNextStart() => Sta.Run(() =>
+        public void SettingsWrittenOnCloseAreRestoredAtTheNextStart() => Sta.Run(() =>
         {
             var first = new MainWindow();
             first.Show();
@@ -61,7 +61,7 @@ namespace MiniaturaMasterDeluxePlus.Tests
         });
 
         [Fact]
-        public void J9_ThemeClonedInTheManagerIsSavedAndSelected() => Sta.Run(() =>
+        public void ThemeClonedInTheManagerIsSavedAndSelected() => Sta.Run(() =>
         {
             var window = new MainWindow();
             window.Show();
@@ -86,7 +86,7 @@ namespace MiniaturaMasterDeluxePlus.Tests
         });
 
         [Fact]
-        public void J10_SavedKeywordsAreUpperCasedAndTheLastOfACaseClashWins() => Sta.Run(() =>
+        public void SavedKeywordsAreUpperCasedAndTheLastOfACaseClashWins() => Sta.Run(() =>
         {
             File.WriteAllText("keywords.json", """{"fé":2,"Fé":3}""");
             var window = new MainWindow();
@@ -101,7 +101,7 @@ namespace MiniaturaMasterDeluxePlus.Tests
         });
 
         [Fact]
-        public void J3_J7_OfflineWordsTakeTheirLevelFromTheKeywordFileAndWrapInTheTextWidth() => Sta.Run(async () =>
+        public void OfflineWordsTakeTheirLevelFromTheKeywordFileAndWrapInTheTextWidth() => Sta.Run(async () =>
         {
             File.WriteAllText("keywords.json", """{"FÉ":3}""");
             var window = new MainWindow();
@@ -127,7 +127,7 @@ namespace MiniaturaMasterDeluxePlus.Tests
         });
 
         [Fact]
-        public void J2_OnlineImportanceComesFromTheTextService() => Sta.Run(async () =>
+        public void OnlineImportanceComesFromTheTextService() => Sta.Run(async () =>
         {
             using var server = StartStandIn();
             var window = new MainWindow();
@@ -140,7 +140,7 @@ namespace MiniaturaMasterDeluxePlus.Tests
         });
 
         [Fact]
-        public void J2_AFailedTextServiceFallsBackToTheKeywordFile() => Sta.Run(async () =>
+        public void AFailedTextServiceFallsBackToTheKeywordFile() => Sta.Run(async () =>
         {
             File.WriteAllText("keywords.json", """{"FÉ":3}""");
             File.WriteAllText("settings.json", $$"""{"TextApiUrl":"http://localhost:{{FreePort()}}/openai"}""");
@@ -153,7 +153,7 @@ namespace MiniaturaMasterDeluxePlus.Tests
         });
 
         [Fact]
-        public void J6_FontSizeAppliesToTheSelectedWordOnly() => Sta.Run(async () =>
+        public void FontSizeAppliesToTheSelectedWordOnly() => Sta.Run(async () =>
         {
             var window = new MainWindow();
             window.chkOffline.IsChecked = true;
@@ -175,7 +175,7 @@ namespace MiniaturaMasterDeluxePlus.Tests
         });
 
         [Fact]
-        public void J4_BackgroundImagesAndGradientReplaceTheEarlierOnesUnderTheWords() => Sta.Run(async () =>
+        public void BackgroundImagesAndGradientReplaceTheEarlierOnesUnderTheWords() => Sta.Run(async () =>
         {
             using var server = StartStandIn();
             var window = new MainWindow();
@@ -194,7 +194,7 @@ namespace MiniaturaMasterDeluxePlus.Tests
         });
 
         [Fact]
-        public void J5_AngelStandsOnTheSideOppositeTheText() => Sta.Run(async () =>
+        public void AngelStandsOnTheSideOppositeTheText() => Sta.Run(async () =>
         {
             using var server = StartStandIn();
             var window = new MainWindow();
@@ -206,7 +206,7 @@ namespace MiniaturaMasterDeluxePlus.Tests
         });
 
         [Fact]
-        public void J8_ExportedPngIs1280x720AndShowsTheOfflineGradientAndTheWords() => Sta.Run(async () =>
+        public void ExportedPngIs1280x720AndShowsTheOfflineGradientAndTheWords() => Sta.Run(async () =>
         {
             var window = new MainWindow();
             window.chkOffline.IsChecked = true;
