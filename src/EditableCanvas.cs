@@ -57,7 +57,7 @@ namespace MiniaturaMasterDeluxePlus.WPF
             MouseRightButtonDown += OnMouseRightButtonDown;
         }        
 
-private Layer? HitTestTextAtScreen(Point screenPoint)
+private TextLayer? HitTestTextAtScreen(Point screenPoint)
 {
     // Último = topo (ordem de desenho), igual ao resto do código.
     for (int i = Layers.Count - 1; i >= 0; i--)
@@ -87,7 +87,7 @@ private void OnMouseRightButtonDown(object sender, MouseButtonEventArgs e)
 
     // Comparar por LAYER, não por texto: duas legendas diferentes podem ter
     // o mesmo texto (um nome de personagem rápido, etc.).
-    var clickedLayer = HitTestTextAtScreen(clickPt) as TextLayer;
+    var clickedLayer = HitTestTextAtScreen(clickPt);
 
     var mw = Window.GetWindow(this) as MainWindow;
 
@@ -404,7 +404,7 @@ private Point ThumbnailToScreen(Point thumbnailPoint)
                 var selected = Layers.Where(l => l.IsSelectable && marqueeInThumbnailSpace.IntersectsWith(l.Bounds)).ToList();
                 
                 // Atribui a lista de elementos selecionados
-                SelectedLayers = selected.ToList();
+                SelectedLayers = selected;
             }
 
             // Mode is reset and capture released on every release, whether or not a drag happened.
